@@ -67,8 +67,8 @@ namespace Rendario.Applications.Common.LargeImage
 		/// <returns>True if within image bounds, false otherwise - also for zero or negative widths</returns>
 		public bool CheckRangeX(int x, int width)
 		{
-			// A zero width is accepted, so x equal to Width with width 0 passes as an empty span.
-			if (width < 0)
+			// A zero or negative width is refused, as documented.
+			if (width <= 0)
 				return false;
 
 			// The end is exclusive: x 100 and width 24 on a 124-wide image passes, width 25 fails.
@@ -98,10 +98,10 @@ namespace Rendario.Applications.Common.LargeImage
 		/// <returns>True if within image bounds, false otherwise - also for zero or negative heights</returns>
 		public bool CheckRangeY(int y, int height)
 		{
-			if (height < 0)
+			if (height <= 0)
 				return false;
 
-			// The end is exclusive, as for the X check; a zero height at y equal to Height passes.
+			// The end is exclusive, as for the X check.
 			return (y >= 0) && (!(y + height > Height));
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using RENDARIO.Applications.Common.IO;
 using Rendario.Imaging;
 using System.IO;
 using System.Drawing;
