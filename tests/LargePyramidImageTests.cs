@@ -59,9 +59,10 @@ namespace Rendario.Applications.Common.LargeImage.Tests
 		}
 
 		[Fact]
-		public void LoadReadsTheSizesFromTheDefinitionFile()
+		public void ArgbPyramidLoadsWithTheSizesOfItsDefinitionFile()
 		{
-			LargePyramidImage.Create(new Size(2100, 900), folder, PixelFormat.Format32bppArgb, 1 << 20).Close();
+			new LargePyramidImageFactory(folder, PixelFormat.Format32bppArgb).Create(new Size(2100, 900),
+				PixelFormat.Format32bppArgb).Close();
 			WriteTile(new PerseusTileImageProvider(Path.Combine(folder, "data"), new Size(1024, 1024),
 				ImagePyramid.DefaultTilePathTemplate, 0, false), 2, 0, 200);
 
