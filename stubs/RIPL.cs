@@ -39,8 +39,7 @@ namespace Rendario.Imaging
 			/// </summary>
 			public void Paste(RawImage target, RawImage source, Point location)
 			{
-				RawImage.CopyPixels(source, new Rectangle(0, 0, source.Descriptor.Width, source.Descriptor.Height), target,
-					location);
+				RawImage.CopyPixels(source, source.Bounds, target, location);
 			}
 		}
 

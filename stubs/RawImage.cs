@@ -179,7 +179,7 @@ namespace Rendario.Imaging
 		public RawImage Clone(Access access)
 		{
 			RawImage copy = new RawImage(Descriptor.Width, Descriptor.Height, Descriptor.Encoding, Descriptor.Bits, access);
-			CopyPixels(this, new Rectangle(0, 0, Descriptor.Width, Descriptor.Height), copy, Point.Empty);
+			CopyPixels(this, Bounds, copy, Point.Empty);
 			return copy;
 		}
 
@@ -201,7 +201,7 @@ namespace Rendario.Imaging
 			}
 		}
 
-		private Rectangle Bounds
+		internal Rectangle Bounds
 		{
 			get { return new Rectangle(0, 0, Descriptor.Width, Descriptor.Height); }
 		}
