@@ -33,7 +33,7 @@ namespace Rendario.Applications.Common.LargeImage
         public static PixelFormat ToPixelFormat(RawImage.Encoding encoding, int bitDepth) 
         {
 			// Stays Undefined when the encoding is known but the bit depth is not, so Monochrome
-			// at 12 bits returns Undefined instead of throwing.
+			// at 12 bits throws below.
 			PixelFormat pixelFormat = PixelFormat.Undefined;
 
             switch (encoding) 
@@ -71,11 +71,15 @@ namespace Rendario.Applications.Common.LargeImage
 					}
 					break;
                 default:
-                    // Only encodings missing from the switch throw; the callers'
-                    // NotSupportedException catch relies on this.
+                    // Encodings missing from the switch throw, and so do unmapped bit depths
+                    // below; the callers' NotSupportedException catch relies on this.
                     throw new NotSupportedException("Image encoding is not compatible with .NET PixelFormat");
             }
 
+            if (pixelFormat == PixelFormat.Undefined)
+            {
+                throw new NotSupportedException("Image bit depth is not compatible with .NET PixelFormat");
+            }
             return pixelFormat;
         }
 
@@ -197,7 +201,7 @@ namespace Rendario.Applications.Common.LargeImage
                     break;
             }
 
-        	// Unlike ToPixelFormat, this never returns a placeholder; any unmapped pair throws.
+        	// Like ToPixelFormat, this never returns a placeholder; any unmapped pair throws.
         	if (pixelType == null)
 			{
 				throw new NotSupportedException("Unsupported image encoding");
@@ -456,8 +460,6 @@ namespace Rendario.Applications.Common.LargeImage
 			try
 			{
 				PixelFormat rawImagePixelFormat = ToPixelFormat(image);
-				// An Undefined result from ToPixelFormat matches only a request for
-				// PixelFormat.Undefined.
 				return rawImagePixelFormat == pixelFormat;
 			}
 			catch (NotSupportedException)

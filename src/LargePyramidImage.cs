@@ -292,6 +292,7 @@ namespace Rendario.Applications.Common.LargeImage
 					RawImage subImage = GetImageData(r);
 
 					lsi.SetImageData(subImgX, subImgY, subImage);
+					subImage.Dispose();
 				}
 			}
 			
@@ -587,7 +588,10 @@ namespace Rendario.Applications.Common.LargeImage
 			using(var image = pyramid.Paint(new Rectangle(0, 0, Width, Height), new Size(width, height)) as Bitmap)
 			{
                 RawImage rawImage = new RawImage(image);
-				return rawImage;
+				// A clone, as in GetImageData, since rawImage gets disposed with the bitmap
+				RawImage temp = rawImage.Clone(RawImage.Access.Write);
+				rawImage.Dispose();
+				return temp;
 			}
 		}
 

@@ -175,8 +175,16 @@ namespace Rendario.Applications.Common.LargeImage
             catch (IOException)
             {
                  FileInfo finfo= new FileInfo(fileName);
-                LargeImageDescriptor desc= AssumeDescriptor(fileName, finfo.Length);
-                return new LargeStreamImage(fs, desc, false);
+                try
+                {
+                    LargeImageDescriptor desc= AssumeDescriptor(fileName, finfo.Length);
+                    return new LargeStreamImage(fs, desc, false);
+                }
+                catch
+                {
+                    fs.Close();
+                    throw;
+                }
 
             }
 
@@ -231,7 +239,15 @@ namespace Rendario.Applications.Common.LargeImage
         public static LargeStreamImage CreateFrom(String fileName, int width, int height, RawImage.Encoding encoding, int bits)
         {
             FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite);
-            return CreateFrom(fs, width, height, encoding, bits);
+            try
+            {
+                return CreateFrom(fs, width, height, encoding, bits);
+            }
+            catch
+            {
+                fs.Close();
+                throw;
+            }
         }
 
         private static void WriteHeader(Stream stream, LargeImageDescriptor descriptor)

@@ -56,7 +56,7 @@ namespace Rendario.Applications.Common.LargeImage.Tests
 		public void UnmappedFormatsTypesAndEncodingsAreRefused()
 		{
 			Assert.Throws<NotSupportedException>(() => LargeImageTypeConversion.ToPixelFormat(RawImage.Encoding.HSV, 24));
-			Assert.Equal(PixelFormat.Undefined, LargeImageTypeConversion.ToPixelFormat(RawImage.Encoding.Monochrome, 12));
+			Assert.Throws<NotSupportedException>(() => LargeImageTypeConversion.ToPixelFormat(RawImage.Encoding.Monochrome, 12));
 			Assert.Throws<NotSupportedException>(() => LargeImageTypeConversion.ToPixelType(RawImage.Encoding.RGB, 32));
 			Assert.Throws<NotSupportedException>(() => LargeImageTypeConversion.ToPixelType(PixelFormat.Format32bppArgb));
 			Assert.Throws<NotSupportedException>(() => LargeImageTypeConversion.ToPixelFormat(typeof(uint)));
@@ -66,8 +66,10 @@ namespace Rendario.Applications.Common.LargeImage.Tests
 			Assert.False(LargeImageTypeConversion.CanConvertToType(PixelFormat.Format32bppRgb));
 			using (var hsv = new RawImage(1, 1, RawImage.Encoding.HSV, 24, RawImage.Access.Write))
 			using (var rgb = new RawImage(1, 1, RawImage.Encoding.RGB, 24, RawImage.Access.Write))
+			using (var rgb16 = new RawImage(1, 1, RawImage.Encoding.RGB, 16, RawImage.Access.Write))
 			{
 				Assert.False(LargeImageTypeConversion.CanConvertToPixelFormat(hsv));
+				Assert.False(LargeImageTypeConversion.CanConvertToPixelFormat(rgb16));
 				Assert.False(LargeImageTypeConversion.CanConvertToType(hsv));
 				Assert.False(LargeImageTypeConversion.AreCompatible(PixelFormat.Format24bppRgb, hsv));
 				Assert.True(LargeImageTypeConversion.AreCompatible(PixelFormat.Format24bppRgb, rgb));
