@@ -47,8 +47,8 @@ namespace Rendario.Applications.Common.LargeImage
 
         public LargePyramidImageFactory(string fileSystemLocation,
                                         System.Drawing.Imaging.PixelFormat pyramidPixelFormat,
-                                        bool zeroIsTransaprent)
-            : this(fileSystemLocation, pyramidPixelFormat, DefaultCacheSize, zeroIsTransaprent)
+                                        bool zeroIsTransparent)
+            : this(fileSystemLocation, pyramidPixelFormat, DefaultCacheSize, zeroIsTransparent)
         {
         }
 
@@ -102,7 +102,7 @@ namespace Rendario.Applications.Common.LargeImage
 
                     if (this.zeroIsTransparent)
                     {
-                        provider = new TransparetnGray16TileImageProvider(Path.Combine(this.fileSystemLocation, "data"),
+                        provider = new TransparentGray16TileImageProvider(Path.Combine(this.fileSystemLocation, "data"),
                                                                           defaultTileSize,
                                                                           ImagePyramid.DefaultTilePathTemplate,
                                                                           this.cacheSize,

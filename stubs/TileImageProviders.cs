@@ -172,9 +172,9 @@ namespace Rendario.Applications.Common.Pyramid
 	/// <summary>
 	/// 16-bit grey tiles whose zero pixels paint fully transparent.
 	/// </summary>
-	public class TransparetnGray16TileImageProvider : Gray16TileImageProvider
+	public class TransparentGray16TileImageProvider : Gray16TileImageProvider
 	{
-		public TransparetnGray16TileImageProvider(string folder, Size tileSize, string tilePathTemplate,
+		public TransparentGray16TileImageProvider(string folder, Size tileSize, string tilePathTemplate,
 			long cacheSize, bool flag)
 			: base(folder, tileSize, tilePathTemplate, cacheSize, flag)
 		{
