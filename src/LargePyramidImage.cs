@@ -257,7 +257,7 @@ namespace Rendario.Applications.Common.LargeImage
 		{
 			// Initialize the new image
 			LargeStreamImage lsi = LargeStreamImage.CreateNew(fileName, Width, Height, Encoding, BitDepth,
-				descriptor ? true : false);
+				descriptor);
 
 			Size tileSize = pyramid.TileSize;
 
@@ -467,7 +467,7 @@ namespace Rendario.Applications.Common.LargeImage
 				if (xRemainder > 0)
 				{
 					// create filter array
-					using (var colArray = new RawImage((int)xRemainder, subImage.Descriptor.Height,
+					using (var colArray = new RawImage(xRemainder, subImage.Descriptor.Height,
 						subImage.Descriptor.Encoding, subImage.Descriptor.Bits, RawImage.Access.ReadWrite))
 					{
 						// The remainder column spans the full height, so the row below stops short

@@ -500,11 +500,9 @@ namespace Rendario.Applications.Common.LargeImage
                 // pixel at (int)(i*scale), (int)(j*scale).
                 double scale = 1.0 * Width / previewWidth;
 
-                double scaleHeight = scale;
-
                 for (int j = 0; j < previewHeight; j++)
                 {
-                    long loffset = (long)(j * scaleHeight);
+                    long loffset = (long)(j * scale);
                     long roffset = ImageDataOffset + loffset * tsy;
                     // A full source row is read for every preview row.
                     byte[] srcStrip = new byte[tsy];
